@@ -11,5 +11,5 @@ public sealed record RegRuDomain(
     /// <summary>
     /// Only these two hold states count as held.
     /// </summary>
-    public bool IsHeld => State is RegRuServiceState.HeldByRegistrar or RegRuServiceState.HeldByOwner;
+    public bool IsHeld => State is RegRuServiceState.Active or RegRuServiceState.Suspended;
 }

@@ -12,8 +12,8 @@ public static class RegRuTransfers
         // NotAvailable counts as underway, so it is read again rather than taken as a failure.
         return state
             is RegRuTransferState.Pending
-            or RegRuTransferState.CheckAccount
-            or RegRuTransferState.RequiredInformation
+            or RegRuTransferState.PendingPayment
+            or RegRuTransferState.PendingConfirmation
             or RegRuTransferState.NotAvailable;
     }
 

@@ -187,7 +187,7 @@ internal sealed class RegRuApiClient : IRegRuApi
         RegRuConnection connection,
         RegRuDomainName domain,
         string host,
-        string address,
+        string? address,
         CancellationToken ct)
     {
         var request = new RegRuNameserverHostWire(domain.Full, host, address);

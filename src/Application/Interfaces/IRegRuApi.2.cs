@@ -10,22 +10,10 @@ namespace Renrelia.Hostpanel.Plugins.RegRu.Application.Interfaces;
 /// returns its outcome as a value and throws only when the upstream is
 /// unavailable, so tests can substitute a fake without any HTTP or JSON.
 /// </summary>
-public interface IRegRuApi
+internal partial interface IRegRuApi
 {
     /// <summary>Answer whether a domain name is free to register.</summary>
     Task<RegRuAvailability> CheckAvailabilityAsync(
-        RegRuConnection connection, RegRuDomainName domain, CancellationToken ct);
-
-    /// <summary>The account's domains, paged internally.</summary>
-    Task<IReadOnlyList<RegRuDomain>> ListDomainsAsync(
-        RegRuConnection connection, CancellationToken ct);
-
-    /// <summary>The domain account holding the name, or null when not held.</summary>
-    Task<RegRuDomain?> FindDomainAsync(
-        RegRuConnection connection, RegRuDomainName domain, CancellationToken ct);
-
-    /// <summary>The Reg.ru transfer state name, or null when none is recorded.</summary>
-    Task<RegRuTransferState?> GetTransferStateAsync(
         RegRuConnection connection, RegRuDomainName domain, CancellationToken ct);
 
     /// <summary>
@@ -39,50 +27,12 @@ public interface IRegRuApi
     Task<RegRuOutcome> RenewAsync(
         RegRuConnection connection, RegRuDomainName domain, int years, CancellationToken ct);
 
-    Task<RegRuOutcome> CancelTransferAsync(
-        RegRuConnection connection, RegRuDomainName domain, CancellationToken ct);
-
     /// <summary>
     /// Stores the authorisation code for a transfer. A wrong or outdated code resolves to
     /// AuthCodeInvalid rather than throwing.
     /// </summary>
     Task<RegRuOutcome> SetTransferAuthCodeAsync(
         RegRuConnection connection, RegRuDomainName domain, string authCode, CancellationToken ct);
-
-    Task<RegRuRead<IReadOnlyList<RegRuNameserverHost>>> GetNameserversAsync(
-        RegRuConnection connection, RegRuDomainName domain, CancellationToken ct);
-
-    /// <summary>
-    /// One invalid host or address rejects the whole list (NameserversInvalid), so the change is
-    /// never partly applied.
-    /// </summary>
-    Task<RegRuOutcome> SetNameserversAsync(
-        RegRuConnection connection, RegRuDomainName domain,
-        IReadOnlyList<RegRuNameserverHost> nameservers, CancellationToken ct);
-
-    Task<RegRuOutcome> RegisterNameserverAsync(
-        RegRuConnection connection, RegRuDomainName domain,
-        string host, IReadOnlyList<string> addresses, CancellationToken ct);
-
-    Task<RegRuOutcome> DeleteNameserverAsync(
-        RegRuConnection connection, RegRuDomainName domain,
-        string host, string address, CancellationToken ct);
-
-
-    Task<RegRuOutcome> SetAutoRenewAsync(
-        RegRuConnection connection, RegRuDomainName domain, bool enabled, CancellationToken ct);
-
-    Task<RegRuOutcome> SetWhoisPrivacyAsync(
-        RegRuConnection connection, RegRuDomainName domain, bool enabled, CancellationToken ct);
-
-    Task<RegRuOutcome> UpdateContactsAsync(
-        RegRuConnection connection, RegRuContactChange change, CancellationToken ct);
-
-    /// <summary>
-    /// Returns the SDK contact type directly, with no RegRuRead wrapper and no outcome.
-    /// </summary>
-    Task<RegistrarContact> GetContactAsync(
-        RegRuConnection connection, RegRuDomainName domain, CancellationToken ct);
 
     Task<RegRuRead<RegRuZone>> GetZoneAsync(
         RegRuConnection connection, RegRuDomainName domain, CancellationToken ct);
@@ -93,13 +43,6 @@ public interface IRegRuApi
     Task<RegRuOutcome> ChangeZoneAsync(
         RegRuConnection connection, RegRuDomainName domain,
         IReadOnlyList<RegRuZoneChange> changes, CancellationToken ct);
-
-    Task<RegRuRead<IReadOnlyList<RegistrarDsRecord>>> GetDnssecAsync(
-        RegRuConnection connection, RegRuDomainName domain, CancellationToken ct);
-
-    Task<RegRuOutcome> SetDnssecAsync(
-        RegRuConnection connection, RegRuDomainName domain,
-        IReadOnlyList<RegistrarDsRecord> records, CancellationToken ct);
 
     /// <summary>
     /// Price, suggestion and balance reads return their values bare, with no RegRuRead wrapper.

@@ -7,7 +7,7 @@ namespace Renrelia.Hostpanel.Plugins.RegRu.Application.Interfaces;
 /// <summary>
 /// REG.RU's calls, as the service sees them.
 /// </summary>
-internal interface IRegRuApi
+internal partial interface IRegRuApi
 {
     /// <summary>
     /// The domain's current nameservers.

@@ -11,7 +11,7 @@ internal sealed record RegRuOrderWire(
     string DomainName,
     int Period,
     IReadOnlyDictionary<string, string> Contacts,
-    IReadOnlyDictionary<string, string> Nss,
+    IReadOnlyDictionary<string, string>? Nss,
     string? Authinfo)
 {
     /// <summary>
