@@ -245,13 +245,13 @@ public sealed partial class RegRuWorld
             "add_alias" => new ZoneRecord(Subname(action, "subdomain"), "A", Address(action, AddressFamily.InterNetwork), null),
             "add_aaaa" => new ZoneRecord(Subname(action, "subdomain"), "AAAA", Address(action, AddressFamily.InterNetworkV6), null),
             "add_cname" => new ZoneRecord(Subname(action, "subdomain"), "CNAME", Required(action, "canonical_name"), null),
-            "add_mx" => new ZoneRecord(Subname(action, "subdomain"), "MX", Required(action, "mail_server"), Priority(action)),
+            "add_mx" => new ZoneRecord(Subname(action, "subdomain"), "MX", Required(action, "mail_server"), NonNegative(action, "priority")),
             "add_txt" => new ZoneRecord(Subname(action, "subdomain"), "TXT", Required(action, "text"), null),
             "add_ns" => new ZoneRecord(Subname(action, "subdomain"), "NS", Required(action, "dns_server"), null),
             "add_srv" => new ZoneRecord(Subname(action, "service"), "SRV",
-                $"{Priority(action, "weight")} {Priority(action, "port")} {Required(action, "target")}", Priority(action)),
+                $"{NonNegative(action, "weight")} {NonNegative(action, "port")} {Required(action, "target")}", NonNegative(action, "priority")),
             "add_caa" => new ZoneRecord(Subname(action, "subdomain"), "CAA",
-                $"{Priority(action, "flags")} {Required(action, "tag")} \"{Required(action, "value")}\"", null),
+                $"{NonNegative(action, "flags")} {Required(action, "tag")} \"{Required(action, "value")}\"", null),
             _ => throw new ApiError("INVALID_ACTION", $"There is no action {kind}."),
         };
         // A CNAME stands alone on its host.
@@ -282,7 +282,7 @@ public sealed partial class RegRuWorld
             ? value
             : throw new ApiError("PARAMETER_MISSING", $"{member} is missing.");
 
-    private static int Priority(JsonElement action, string member = "priority") =>
+    private static int NonNegative(JsonElement action, string member) =>
         Number(action, member) is { } number and >= 0
             ? number
             : throw new ApiError("PARAMETER_MISSING", $"{member} is missing.");
