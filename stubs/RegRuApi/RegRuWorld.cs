@@ -236,9 +236,9 @@ public sealed partial class RegRuWorld
         ["domains"] = PerDomain(input, dname =>
         {
             var domain = Owned(dname);
-            // The delegated hosts first, then the child hosts that are registered but not delegated.
+            // Only the hosts the domain is delegated to, in order; a child host that is only registered is not listed.
             var listed = new JsonArray();
-            foreach (var host in domain.Nss.Concat(domain.Hosts.Keys.Except(domain.Nss)))
+            foreach (var host in domain.Nss)
             {
                 var entry = new JsonObject { ["ns"] = host };
                 if (domain.Hosts.TryGetValue(host, out var addresses))
@@ -290,6 +290,12 @@ public sealed partial class RegRuWorld
         if (!domain.Hosts.TryGetValue(host, out var addresses))
         {
             throw new ApiError("PARAMETER_INCORRECT", "The host is not registered.");
+        }
+
+        // As a registry keeps a host in use, a host the domain is delegated to stays.
+        if (domain.Nss.Contains(host))
+        {
+            throw new ApiError("INCORRECT_STATE", "The domain is still delegated to the host.");
         }
 
         // Without an address the whole host goes; with one, that address, and the host once it has none.
