@@ -30,6 +30,7 @@ public sealed class ZoneRuleTests
         // A change the zone already shows sends nothing.
         { Add(Www), Zone, ResultKind.AlreadyDone, null, 1 },
         { Update(Moved, Www), Zone, ResultKind.AlreadyDone, null, 1 },
+        { Update(Www, Www), Zone, ResultKind.AlreadyDone, null, 1 },
         { Delete(Ftp), Zone, ResultKind.AlreadyDone, null, 1 },
         { Update(Ftp, Ftp with { Value = "192.0.2.9" }), Zone, ResultKind.NotFound, null, 1 },
         // A zone that can't be read answers by its outcome.

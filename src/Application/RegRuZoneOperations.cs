@@ -70,8 +70,9 @@ internal sealed class RegRuZoneOperations(IRegRuApi api, RegRuCallRunner runner)
 
         return await OnZoneAsync(context.Connection, context.Domain.Name, ct, zone =>
         {
-            // The wanted record in place of the listed one means an earlier call went through.
-            if (zone.Contains(wanted) && !zone.Contains(listed))
+            // The wanted record in place of the listed one means an earlier call went through; a
+            // record updated to itself is already as wanted.
+            if (zone.Contains(wanted) && (!zone.Contains(listed) || listed.IsSameRecord(wanted)))
             {
                 return null;
             }
