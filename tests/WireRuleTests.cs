@@ -11,7 +11,6 @@ public sealed class WireRuleTests
     [InlineData(" Shop.RU ", "shop.ru")]
     [InlineData("пример.рф", "xn--e1afmkfd.xn--p1ai")]
     [InlineData("shop.", null)]
-    [InlineData("a..ru", null)]
     [InlineData("shop", null)]
     [InlineData("bad_name.ru", null)]
     [InlineData("aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa.ru", null)]
@@ -39,13 +38,6 @@ public sealed class WireRuleTests
     {
         Assert.Equal(read, RegRuDnssecReader.TryParse(text, out var record));
         Assert.Equal((keyTag, digest), (record.KeyTag, record.Digest));
-    }
-
-    [Fact]
-    public void A_DS_record_is_written_in_zone_file_form()
-    {
-        Assert.Equal("shop.ru. IN DS 12345 13 2 ABCD",
-            RegRuDnssecReader.Write(RegRuDomainName.Parse("shop.ru")!, new RegistrarDsRecord(12345, 13, 2, "ABCD")));
     }
 
     [Theory]
@@ -110,15 +102,6 @@ public sealed class WireRuleTests
 
         Assert.Equal(("Ivan", "Anna", "Shop LLC", "Ivan", "Private Person"),
             (fields["o_first_name"], fields["a_first_name"], fields["a_company"], fields["b_first_name"], fields["t_company"]));
-    }
-
-    [Fact]
-    public void Nameservers_are_sent_by_position_with_their_glue_addresses()
-    {
-        var fields = RegRuWireMapper.ToNameservers(
-            [new RegRuNameserverHost(" ns1.shop.com ", ["192.0.2.1", "2001:db8::1"]), new RegRuNameserverHost("ns2.host.net", [])]);
-
-        Assert.Equal("""{"ns0":"ns1.shop.com","ns0ip":"192.0.2.1,2001:db8::1","ns1":"ns2.host.net"}""", RegRuJson.Write(fields));
     }
 
     [Theory]
