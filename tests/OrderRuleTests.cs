@@ -22,6 +22,7 @@ public sealed class OrderRuleTests
     {
         { Order("shop..ru"), RegistrarRefusalReason.InvalidDomain },
         { Order("shop.ru"), RegistrarRefusalReason.InvalidContact },
+        { Order("shop.msk.ru"), RegistrarRefusalReason.InvalidContact },
         { Order("shop.ru", new Dictionary<string, string>(RussianPerson) { ["vatid"] = "1" }), RegistrarRefusalReason.CouldNotSaveRecord },
         { Order("shop.com", RussianPerson), RegistrarRefusalReason.CouldNotSaveRecord },
         { Order("shop.com.kz", new Dictionary<string, string> { ["srvloc_state"] = "Almaty" }), RegistrarRefusalReason.InvalidContact },

@@ -13,7 +13,9 @@ public sealed record RegRuDomainName(string Label, string Tld)
 
     public string Full => Label + '.' + Tld;
 
-    public bool IsRussianZone => RussianZones.Contains(Tld, StringComparer.Ordinal);
+    // A subzone such as "msk.ru" or "com.ru" is Russian too, as "com.kz" counts for Kazakhstan.
+    public bool IsRussianZone =>
+        RussianZones.Any(zone => Tld == zone || Tld.EndsWith("." + zone, StringComparison.Ordinal));
 
     /// <summary>
     /// Returns null for blank input, an empty label, a single label, or a name that cannot be
