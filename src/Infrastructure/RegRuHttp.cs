@@ -63,7 +63,7 @@ internal sealed class RegRuHttp
             // TooLarge.
             var bytes = await _http.ReadBoundedAsync(
                 response,
-                8 * 1024 * 1024,
+                RegRuLimits.MaxResponseBytes,
                 Remaining(started),
                 ct);
             // The body is decoded as UTF-8 whatever charset the response declares.
