@@ -14,8 +14,10 @@ public static class RegRuChildNameservers
     /// </summary>
     public static string? NormalizeHost(RegRuDomainName domain, string? host)
     {
-        var h = RegRuDomainName.Normalize(host);
-        return h is not null && h.EndsWith("." + domain.Full, StringComparison.Ordinal) ? h : null;
+        var normalized = RegRuDomainName.Normalize(host);
+        return normalized is not null && normalized.EndsWith("." + domain.Full, StringComparison.Ordinal)
+            ? normalized
+            : null;
     }
 
     // v4 and v6 both appear as glue; a bare hostname is not a glue record at all. All or nothing.
@@ -38,5 +40,5 @@ public static class RegRuChildNameservers
     /// Only listed is normalized here, so wanted must already be in canonical form.
     /// </summary>
     public static bool SameAddresses(IReadOnlyList<string> listed, IReadOnlyList<string> wanted) =>
-        NormalizeAddresses(listed) is { } n && n.SequenceEqual(wanted, StringComparer.Ordinal);
+        NormalizeAddresses(listed) is { } normalized && normalized.SequenceEqual(wanted, StringComparer.Ordinal);
 }

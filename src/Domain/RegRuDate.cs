@@ -10,8 +10,9 @@ public static class RegRuDate
     /// </summary>
     public static DateTimeOffset? Parse(string? raw)
     {
-        var ok = DateTimeOffset.TryParse(
-            raw, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var at);
-        return ok ? at : null;
+        return DateTimeOffset.TryParse(
+            raw, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var at)
+            ? at
+            : null;
     }
 }

@@ -1,6 +1,7 @@
 using System.Globalization;
-namespace Renrelia.Hostpanel.Plugins.RegRu.Domain
-;
+
+namespace Renrelia.Hostpanel.Plugins.RegRu.Domain;
+
 public sealed record RegRuDomainName(string Label, string Tld)
 {
     public const int MaxLabelLength = 63;
@@ -88,9 +89,8 @@ public sealed record RegRuDomainName(string Label, string Tld)
         try
         {
             var ascii = mapping.GetAscii(label);
-            var length = ascii.Length;
 
-            return length is > 0 && length <= MaxLabelLength ? ascii : null;
+            return ascii.Length is > 0 and <= MaxLabelLength ? ascii : null;
         }
         catch (ArgumentException)
         {

@@ -1,6 +1,7 @@
 using Hostpanel.Sdk.Plugins.Registrar;
-namespace Renrelia.Hostpanel.Plugins.RegRu.Domain
-;
+
+namespace Renrelia.Hostpanel.Plugins.RegRu.Domain;
+
 public sealed record RegRuNameserverHost(string Name, IReadOnlyList<string> Addresses);
 
 public static class RegRuNameservers
@@ -17,9 +18,7 @@ public static class RegRuNameservers
     /// </summary>
     public static bool AreSendable(IReadOnlyList<string> nameservers)
     {
-        var count = nameservers.Count;
-
-        return count is >= 1 and <= MaxCount
+        return nameservers.Count is >= 1 and <= MaxCount
             && nameservers.All(name => !string.IsNullOrWhiteSpace(name));
     }
 }
