@@ -95,7 +95,7 @@ internal sealed class RegRuCatalogOperations
                         suggestion.Zones.Select(zone => suggestion.Name + "." + zone))
                     .Select(RegRuDomainName.Normalize)
                     .OfType<string>()
-                    .Distinct(System.StringComparer.Ordinal)
+                    .Distinct(StringComparer.Ordinal)
                     .Take(context.Limit);
                 // Suggestions carry no price.
                 return ValueResult<IReadOnlyList<RegistrarSuggestion>, RegistrarRefusalReason>.Done(

@@ -18,8 +18,8 @@ public sealed record RegRuZoneRule(
     /// <param name="name">The attribute.</param>
     /// <returns>Whether it is read.</returns>
     public bool Takes(string name) =>
-        Required.Contains(name, System.StringComparer.Ordinal) ||
-        Optional.Contains(name, System.StringComparer.Ordinal);
+        Required.Contains(name, StringComparer.Ordinal) ||
+        Optional.Contains(name, StringComparer.Ordinal);
 
     /// <summary>
     /// Whether a record that carries the attributes has everything the catalog entry asks of a

@@ -280,7 +280,7 @@ internal sealed class RegRuApiClient : IRegRuApi
         {
             case "disabled":
                 // A disabled keystore is a found, empty set, not a refusal.
-                return RegRuRead<IReadOnlyList<RegistrarDsRecord>>.Found(System.Array.Empty<RegistrarDsRecord>());
+                return RegRuRead<IReadOnlyList<RegistrarDsRecord>>.Found(Array.Empty<RegistrarDsRecord>());
             case "enabled":
                 // The status request is reused, since both calls take the same domain list.
                 using (var keys = await CallAsync(
@@ -310,18 +310,18 @@ internal sealed class RegRuApiClient : IRegRuApi
         {
             // Disabling takes only the domain, so any keys are dropped along with DNSSEC.
             var request = RegRuWireMapper.ToDomains(domain);
-            using var env = await CallAsync(
+            using var envelope = await CallAsync(
                 connection, "dnssec/disable", RegRuJson.Write(request), ct);
-            return ItemOutcome(env, "domains");
+            return ItemOutcome(envelope, "domains");
         }
         else
         {
             var request = new RegRuDnssecKeysWire(
                 [new RegRuDnssecDomainWire(domain.Full,
                     records.Select(record => RegRuDnssecReader.Write(domain, record)).ToArray())]);
-            using var env = await CallAsync(
+            using var envelope = await CallAsync(
                 connection, "dnssec/add_keys", RegRuJson.Write(request), ct);
-            return ItemOutcome(env, "domains");
+            return ItemOutcome(envelope, "domains");
         }
     }
 
